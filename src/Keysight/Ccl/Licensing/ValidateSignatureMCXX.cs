@@ -151,8 +151,8 @@ namespace Keysight.Ccl.Licensing
         private static void ValidateField(string filename, string fieldName, Regex expected, string actual)
         {
             Match possibleMatch = expected.Match(actual);
-            // A match shorter than 18 characters is rejected even when the pattern matches.
-            if (!possibleMatch.Success || (possibleMatch.Length < 18))
+            // 15 characters is the shortest accepted match, "O=DigiCert Inc,".
+            if (!possibleMatch.Success || (possibleMatch.Length < 15))
             {
                 throw new SecurityException(string.Format(CultureInfo.InvariantCulture, "Cannot validate {0} for assembly: {1}.", new object[] { fieldName, filename }));
             }

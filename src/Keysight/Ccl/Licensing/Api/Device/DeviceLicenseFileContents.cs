@@ -53,7 +53,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
          // Computed once against no target device, so Status reports only problems in the file
          // itself (unsigned, no features, unsupported format, conflicting devices); device
          // mismatch is checked later per client.
-         _status   = IsInstallableOn(null);
+         _status   = IsInstallableOn((DeviceIdentifiers)null);
          }
 
       public String Name
