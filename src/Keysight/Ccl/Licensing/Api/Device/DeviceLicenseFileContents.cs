@@ -72,25 +72,25 @@ namespace Keysight.Ccl.Licensing.Api.Device
       /// </summary>
       internal DeviceLicenseInstallationStatus IsInstallableOn(DeviceIdentifiers deviceIdentifiers)
          {
-         var s = DeviceLicenseInstallationStatus.Ok;
+         var s_Status = DeviceLicenseInstallationStatus.Ok;
 
          // An empty feature list is flagged rather than treated as trivially installable.
-         s = s | (_contents.FeatureDefinitions.Count == 0
+         s_Status = s_Status | (_contents.FeatureDefinitions.Count == 0
                                ? DeviceLicenseInstallationStatus.NoFeatures
                                : DeviceLicenseInstallationStatus.Ok);
 
          // Shared across every feature in the file so that two features naming different devices
          // raise MultipleDevices.
-         StringDictionary s_Licenses = new StringDictionary();
+         StringDictionary s_LicenseDeviceIdentifiers = new StringDictionary();
 
          foreach (var s_Feature in _contents.FeatureDefinitions)
             {
             // Status values are OR-ed flags, so every problem found in any feature is reported
             // together.
-            s = s | IsInstallableOn(s_Feature, s_Licenses, deviceIdentifiers);
+            s_Status = s_Status | IsInstallableOn(s_Feature, s_LicenseDeviceIdentifiers, deviceIdentifiers);
             }
 
-         return s;
+         return s_Status;
          }
 
       /// <summary>
@@ -211,8 +211,6 @@ namespace Keysight.Ccl.Licensing.Api.Device
                {
                s_Status = s_Status | DeviceLicenseInstallationStatus.MultipleDevices;
                }
-
-            continue;
             }
 
          return s_Status;
@@ -224,13 +222,12 @@ namespace Keysight.Ccl.Licensing.Api.Device
 
          // Any flag set when the file was loaded makes it uninstallable on every device, so the
          // device lookup is skipped.
-         if (s_Status != 0)
+         if (s_Status != DeviceLicenseInstallationStatus.Ok)
             {
             return s_Status;
             }
 
-         var s_DeviceIdentifiers = deviceClient._wrapper.DeviceIdentifiers;
-         return IsInstallableOn(s_DeviceIdentifiers);
+         return IsInstallableOn(deviceClient._wrapper.DeviceIdentifiers);
          }
 
       internal FlexFileContents Contents
