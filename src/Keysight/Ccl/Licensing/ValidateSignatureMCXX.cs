@@ -60,7 +60,6 @@ namespace Keysight.Ccl.Licensing
             if (!validatedAssemblies.Contains(hashCode))
             {
                 e = null;
-                aCert = null;
                 // Authenticode confirms the file's signature first; only then is the signing
                 // certificate read from the file to check who it belongs to.
                 if (WinTrust.EmbeddedSignatureIsValid(assembly.Location))
@@ -142,7 +141,7 @@ namespace Keysight.Ccl.Licensing
             if (aCert == null)
             {
                 // Same check as ValidateAssembly, but named by file name and with no caching.
-                throw new SecurityException(string.Concat("File " + fileName, " does not appear to be signed with a valid digital certificate"), e);
+                throw new SecurityException(string.Concat("File ", fileName, " does not appear to be signed with a valid digital certificate"), e);
             }
             ValidateField(fileName, "issuer", verisignName, aCert.Issuer);
             ValidateField(fileName, "subject", principalName, aCert.Subject);
@@ -154,7 +153,7 @@ namespace Keysight.Ccl.Licensing
             // 15 characters is the shortest accepted match, "O=DigiCert Inc,".
             if (!possibleMatch.Success || (possibleMatch.Length < 15))
             {
-                throw new SecurityException(string.Format(CultureInfo.InvariantCulture, "Cannot validate {0} for assembly: {1}.", new object[] { fieldName, filename }));
+                throw new SecurityException(string.Format(CultureInfo.InvariantCulture, "Cannot validate {0} for assembly: {1}.", fieldName, filename));
             }
         }
 
